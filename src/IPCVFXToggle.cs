@@ -237,6 +237,8 @@ public class IPCVFXToggle : ProWorkstationBaseIPC
         }
         else if (message.Equals(PAUSEKEY))
         {
+            // Play starts again from the beginning, so a pause ends the playback.
+            VFXCaptureRecorderPlayer.Instance.EndPlaying();
         }
         else if (message.Equals(CANCELKEY))
         {

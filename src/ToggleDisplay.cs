@@ -142,6 +142,8 @@ public class ToggleDisplay : MonoBehaviour
 
     private void Start()
     {
+        // The numbered effect toggles, then the stretch-factor and base-colour toggles.
+        toggles = GetComponentsInChildren<Toggle>();
         InitButtons();
         if (btnCancel)
         {

@@ -175,7 +175,7 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
         var rawData = KinectInterop.PollSensorRawFrames(sensorData);
 
 
-        if (state == State.QuiltRecording)
+        if (IsPlaying)
         {
             frameCount += 1;
             // The float argument selects the double (millisecond) overload, and the time is
@@ -186,8 +186,8 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
             float progress = currentTimeStampIndex * 1.0f / timestampList.Count;
             iPCVFXToggle.UpdatePlayBar(progress);
 
-            // In quilt recording, the freshly polled live frame is discarded and replaced by the
-            // stored frame at the current index.
+            // While playing or quilt recording, the freshly polled live frame is discarded and
+            // replaced by the stored frame at the current index.
             rawData = GetRawDataOfCurrentFrame(CompressStream);
             if (rawData != null)
             {
@@ -200,7 +200,10 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
                 Debug.LogWarning("color bytes are empty");
             }
 
-            RecordQuilt();
+            if (state == State.QuiltRecording)
+            {
+                RecordQuilt();
+            }
 
             if (IsEndOfStream())
             {
@@ -249,6 +252,9 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
         {
             if (ReadTimeStamp())
             {
+                // Both playback and quilt recording start from the first stored frame.
+                currentTimeStampIndex = 0;
+                frameCount = 0;
                 if (!isQuiltRecording)
                 {
                     state = State.StreamPlaying;
