@@ -14,9 +14,8 @@ namespace DG.Tweening
     public class Tweener
     {
         internal Material target;
-        public float endValue { get; internal set; }
-        public float duration { get; internal set; }
-        public Ease ease { get; internal set; }
+        internal float endValue, duration;
+        internal Ease ease;
     }
 
     public static class ShortcutExtensions

@@ -28,7 +28,7 @@ namespace UnityEngine
         readonly List<Component> components = new List<Component>();
         bool active = true;
 
-        /// <summary>With RectTransform among the types, the object gets a RectTransform, as UI objects do.</summary>
+        /// <summary>Of the component types, only RectTransform is taken: it replaces the Transform, as on UI objects.</summary>
         public GameObject(string name, params Type[] components)
         {
             this.name = name;

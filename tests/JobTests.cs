@@ -17,9 +17,7 @@ public class JobTests
     {
         using var screens = new Screens();
         var record = screens.Panel.btnRecord;
-        screens.Frames();
-        screens.Act("set LengthField 1");
-        screens.Act("click Record");
+        screens.StartRecording();
         Assert.StartsWith("Starting in ", Screens.Label(record));
         screens.Until(() => Screens.Label(record).StartsWith("Stop Recording ("));
         Assert.Equal(VFXCaptureRecorderPlayer.State.StreamRecording, screens.Recorder.state);
@@ -59,9 +57,7 @@ public class JobTests
     public void CompressedStreamIsReadBackByQuiltPass()
     {
         using var screens = new Screens(compressStream: true);
-        screens.Frames();
-        screens.Act("set LengthField 1");
-        screens.Act("click Record");
+        screens.StartRecording();
         screens.Until(() => screens.Recorder.state == VFXCaptureRecorderPlayer.State.Compressing);
         screens.Until(() => screens.Recorder.state == VFXCaptureRecorderPlayer.State.QuiltRecording);
         screens.Frames(1);
@@ -111,9 +107,7 @@ public class JobTests
     public void CancelWhileCompressingDeletesRecording()
     {
         using var screens = new Screens(compressStream: true);
-        screens.Frames();
-        screens.Act("set LengthField 1");
-        screens.Act("click Record");
+        screens.StartRecording();
         screens.Until(() => screens.Recorder.state == VFXCaptureRecorderPlayer.State.Compressing);
         screens.Act("click Cancel");
         screens.Until(() => !screens.Panel.btnCancel.gameObject.activeSelf);

@@ -49,12 +49,18 @@ public sealed class Screens : IDisposable
 
     public void Until(Func<bool> condition, float seconds = 10f) => Assert.True(workstation.RunUntil(condition, seconds));
 
-    /// <summary>Records a one-second clip from the panel and waits for its quilt video.</summary>
-    public void RecordClip()
+    /// <summary>Sets a one-second length on the panel and clicks Record.</summary>
+    public void StartRecording()
     {
         Frames();
         Act("set LengthField 1");
         Act("click Record");
+    }
+
+    /// <summary>Records a one-second clip and waits for its quilt video.</summary>
+    public void RecordClip()
+    {
+        StartRecording();
         Until(() => Panel.popupRootObject.activeSelf, 20f);
     }
 
