@@ -66,8 +66,10 @@ public class StorageChecker : MonoBehaviour
            && SHGetNameFromIDList(pidlDrive, SIGDN.PARENTRELATIVEEDITING, out string label) == 0
            && label != null)
         {
+            Marshal.FreeCoTaskMem(pidlDrive);
             return label;
         }
+        Marshal.FreeCoTaskMem(pidlDrive);
         return null;
     }
 

@@ -451,6 +451,7 @@ public class ToggleDisplay : MonoBehaviour
         }
         if (btnPlay)
         {
+            btnPlay.onClick.RemoveAllListeners();
             btnPlay.onClick.AddListener(OnPlayBackPressed);
             btnPlay.interactable = true;
         }

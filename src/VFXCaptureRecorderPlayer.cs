@@ -565,7 +565,9 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
             StartQuiltRecord();
         }
 
-        if (toggler)
+        // A started quilt recording keeps the effects paused, so that only DoVFXPlayback steps
+        // them.
+        if (toggler && state != State.QuiltRecording)
         {
             for (int i = 0; i < toggler.vfxs.Length; i++)
             {
@@ -738,10 +740,13 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
         TimeSpan firstGap = TimeSpan.FromTicks(timestampList[0]);
         float firstGapTime = (float)firstGap.TotalSeconds;
         // Timestamps are in 100 ns ticks. Gaps of 333,333 ticks average to 0.0333 s, which rounds
-        // to 30 fps. With a single timestamp, its raw value read as seconds is used in place of a
-        // gap.
+        // to 30 fps. A single timestamp or identical ones give no gap, and the last frame rate is
+        // kept.
         float averageTime = (timestampList.Count > 1) ? totalGap / (timestampList.Count - 1) : firstGapTime;
-        averageFrameRate = Mathf.RoundToInt(1.0f / averageTime);
+        if (timestampList.Count > 1 && averageTime > 0)
+        {
+            averageFrameRate = Mathf.RoundToInt(1.0f / averageTime);
+        }
 
         fileReader.Close();
 
@@ -920,7 +925,7 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
             if (state != State.Compressing)
             {
                 Debug.Log("cancel compress for loop when state is not compressing");
-                yield return null;
+                yield break;
             }
             // Matches the extension anywhere in the path, so only frame files are rewritten. The
             // timestamp, configuration, transform and audio files stay as they are.

@@ -23,6 +23,7 @@ public class JobTests
         Assert.Equal(VFXCaptureRecorderPlayer.State.StreamRecording, screens.Recorder.state);
         screens.Until(() => !screens.Panel.isStreamRecording);
         screens.Until(() => screens.Recorder.state == VFXCaptureRecorderPlayer.State.QuiltRecording);
+        Assert.All(screens.workstation.toggler.vfxs.Where(v => v.gameObject.activeInHierarchy), v => Assert.True(v.pause));
         screens.Until(() => screens.Panel.popupRootObject.activeSelf);
 
         var files = Directory.GetFiles(screens.RecordFolder).Select(Path.GetFileName).ToArray();

@@ -98,10 +98,10 @@ public class RuleTests
         recorder.SeekTimestamp(100000L);
         Assert.Equal(0.03f, recorder.GetCurrentGap(), 4);
 
-        // A single timestamp's own value is read as the frame interval: 0.2 s gives 5 fps.
+        // A single timestamp gives no frame interval, so the last frame rate is kept.
         File.WriteAllText(Path.Combine(screens.RecordFolder, "timestamp.timestamp"), "2000000\n");
         recorder.StartPlaying();
-        Assert.Equal(5, recorder.FrameRate);
+        Assert.Equal(50, recorder.FrameRate);
     }
 
     [Fact]

@@ -33,7 +33,8 @@ static char *to_utf8(const uint16_t *text)
     return out;
 }
 
-/* The item list is the drive's path, as UTF-16. */
+/* The item list is the drive's path, as UTF-16, allocated with malloc, which Marshal.FreeCoTaskMem
+ * frees. */
 uint32_t SHParseDisplayName(const uint16_t *name, void *bindContext, void **idList, uint32_t attributesIn, uint32_t *attributesOut)
 {
     char *path = to_utf8(name);
