@@ -121,9 +121,8 @@ public class StorageChecker : MonoBehaviour
     void Start()
     {
         currentDriveName = PlayerPrefs.GetString(Key, DefaultValue);
-        // Tells the other screen the saved drive at startup, using the same prefix as
-        // IPCVFXToggle.DRIVE_KEY.
-        iPCVFX.SendSingleCommand("DRIVE:" + currentDriveName);
+        // Tells the other screen the saved drive at startup.
+        iPCVFX.SendSingleCommand(IPCVFXToggle.DRIVE_KEY + currentDriveName);
         // Must run before UpdateCurrentText, which reads driveInfos through CurrentDriveInfo.
         UpdateDriveDropDown();
         UpdateCurrentText();

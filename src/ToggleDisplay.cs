@@ -286,7 +286,7 @@ public class ToggleDisplay : MonoBehaviour
         EnableEffectsUI(false);
 
         // The length is appended with no separator, e.g. a length of 10 sends "START RECORD10".
-        iPCVFX.SendSingleCommand("START RECORD" + videoMaxLengthDisplay.CurrentLength);
+        iPCVFX.SendSingleCommand(IPCVFXToggle.STARTRECORDKEY + videoMaxLengthDisplay.CurrentLength);
         isStreamRecording = true;
         if (btnRecord)
         {
@@ -347,12 +347,12 @@ public class ToggleDisplay : MonoBehaviour
 
     public void SendStopRecordMsg()
     {
-        iPCVFX.SendSingleCommand("STOP RECORD");
+        iPCVFX.SendSingleCommand(IPCVFXToggle.STOPRECORDKEY);
     }
 
     void OnPlayBackPressed()
     {
-        iPCVFX.SendSingleCommand("PLAY");
+        iPCVFX.SendSingleCommand(IPCVFXToggle.PLAYKEY);
         if (btnPlay)
         {
             btnPlay.GetComponentInChildren<Text>().text = "Pause";
@@ -363,7 +363,7 @@ public class ToggleDisplay : MonoBehaviour
 
     void OnPausePressed()
     {
-        iPCVFX.SendSingleCommand("PAUSE");
+        iPCVFX.SendSingleCommand(IPCVFXToggle.PAUSEKEY);
         if (btnPlay)
         {
             btnPlay.onClick.RemoveAllListeners();
@@ -379,7 +379,7 @@ public class ToggleDisplay : MonoBehaviour
             videoMaxLengthDisplay.storageChecker.UpdateDriveDropDown();
         }
 
-        iPCVFX.SendSingleCommand("CANCEL");
+        iPCVFX.SendSingleCommand(IPCVFXToggle.CANCELKEY);
     }
 
     /// <summary>
@@ -495,7 +495,7 @@ public class ToggleDisplay : MonoBehaviour
 
     public void OnQuit()
     {
-        iPCVFX.SendSingleCommand("quit");
+        iPCVFX.SendSingleCommand(IPCVFXToggle.QUIT);
         iPCVFX.IPCQuit();
     }
 

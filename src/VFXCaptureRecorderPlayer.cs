@@ -30,7 +30,7 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
     /// <summary>
     /// The root drive comes from the DriveName preference, falling back to C:\.
     /// </summary>
-    static string StreamRecordFolderPath { get { return Path.Combine(PlayerPrefs.GetString("DriveName", "C:\\"), parentFolderName, folderName); } }
+    static string StreamRecordFolderPath { get { return Path.Combine(PlayerPrefs.GetString(StorageChecker.Key, StorageChecker.DefaultValue), parentFolderName, folderName); } }
 
     [System.Serializable]
     public enum State
@@ -345,7 +345,7 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
                 string path = holoplayRecorder.EndRecord();
                 if (iPCVFXToggle)
                 {
-                    iPCVFXToggle.SendSingleCommand("QUILT VIDEO COMPLETE:" + path);
+                    iPCVFXToggle.SendSingleCommand(IPCVFXToggle.QUILTVIDEOCOMPLETE + path);
                 }
 
                 Debug.Log("end quilt recording");
@@ -360,7 +360,7 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
             {
                 if (iPCVFXToggle)
                 {
-                    iPCVFXToggle.SendSingleCommand("PLAY COMPLETE");
+                    iPCVFXToggle.SendSingleCommand(IPCVFXToggle.PLAYCOMPLETE);
                 }
 
                 Debug.Log("end playing");
@@ -460,13 +460,13 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
         if (iPCVFXToggle)
         {
             // Uses the same command as a finished quilt video, but with nothing after the colon.
-            iPCVFXToggle.SendSingleCommand("QUILT VIDEO COMPLETE:");
+            iPCVFXToggle.SendSingleCommand(IPCVFXToggle.QUILTVIDEOCOMPLETE);
         }
     }
 
     public void StartRecord(int maxTime)
     {
-        iPCVFXToggle.SendSingleCommand("START RECORD");
+        iPCVFXToggle.SendSingleCommand(IPCVFXToggle.STARTRECORDKEY);
         holoplayRecorder.DeleteTempFiles();
         timestampList.Clear();
         transList.Clear();
@@ -602,7 +602,7 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
 
     public void SendRealTimeSize(float frameSize)
     {
-        iPCVFXToggle.SendSingleCommand("Frame size:" + frameSize);
+        iPCVFXToggle.SendSingleCommand(IPCVFXToggle.FRAME_SIZE + frameSize);
     }
 
 
@@ -948,7 +948,7 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
         // The completion message is sent only if the state was not changed while compressing.
         if (state == State.Compressing)
         {
-            iPCVFXToggle.SendSingleCommand("COMPRESSION COMPLETE");
+            iPCVFXToggle.SendSingleCommand(IPCVFXToggle.COMPRESSIONCOMPLETE);
         }
         Debug.Log("finish all compressing, begin playing");
 
