@@ -206,7 +206,7 @@ public class IPCVFXToggle : ProWorkstationBaseIPC
             {
                 // int.Parse throws on non-numeric text. Any value above zero counts as on.
                 int index = int.Parse(elements[0]);
-                bool isOn = int.Parse(elements[1]) > 0 ? true : false;
+                bool isOn = int.Parse(elements[1]) > 0;
                 if (key == VALUECHANGEKEY)
                 {
                     toggler.ToggleValueChanged(index, isOn);

@@ -187,7 +187,6 @@ public class StorageChecker : MonoBehaviour
     {
         get
         {
-            DriveInfo di = new DriveInfo(currentDriveName);
             if (driveInfos.Length == 0)
             {
                 driveInfos = DriveInfo.GetDrives();

@@ -266,9 +266,7 @@ public class ToggleDisplay : MonoBehaviour
             // Floors the remaining time, e.g. 0.4 s into a 3 s countdown shows "Starting in 2".
             int remainingSeconds = Mathf.FloorToInt(cdDuration - (Time.realtimeSinceStartup - cdBeginTime));
 
-            string s = remainingSeconds.ToString();
-
-            btnRecord.GetComponentInChildren<Text>().text = "Starting in " + s;
+            btnRecord.GetComponentInChildren<Text>().text = "Starting in " + remainingSeconds;
 
 
             yield return null;
@@ -516,9 +514,7 @@ public class ToggleDisplay : MonoBehaviour
         {
             int remainingSeconds = Mathf.FloorToInt(timerDuration - (Time.realtimeSinceStartup - timerBeginTime));
 
-            string s = remainingSeconds.ToString();
-
-            btnRecord.GetComponentInChildren<Text>().text = "Stop Recording (" + s + "s)";
+            btnRecord.GetComponentInChildren<Text>().text = "Stop Recording (" + remainingSeconds + "s)";
             yield return null;
         }
 

@@ -537,7 +537,7 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
 
         if (clip != null)
         {
-            _pathToAudioClip = SavWav.Save("tempaudio", clip, VFXCaptureRecorderPlayer.StreamRecordFolderPath);
+            _pathToAudioClip = SavWav.Save("tempaudio", clip, StreamRecordFolderPath);
             Debug.Log(_pathToAudioClip);
         }
 
@@ -645,26 +645,25 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
 
     public void WriteTimeStamp()
     {
-        using (System.IO.StreamWriter file = new System.IO.StreamWriter(GetTimeStampFilePath()))
+        using (StreamWriter file = new StreamWriter(GetTimeStampFilePath()))
         {
-            foreach (Int64 stamp in timestampList)
+            foreach (long stamp in timestampList)
             {
                 // Written unsigned, but ReadTimeStamp reads with long.Parse, so only values up to
                 // long.MaxValue round-trip.
-                ulong eleOrig = (ulong)stamp;
-                file.WriteLine(eleOrig);
+                file.WriteLine((ulong)stamp);
             }
         }
     }
 
     void WriteConfigurationFile()
     {
-        using (System.IO.StreamWriter file = new System.IO.StreamWriter(GetConfigurationFilePath()))
+        using (StreamWriter file = new StreamWriter(GetConfigurationFilePath()))
         {
-            file.WriteLine((kinectManager.GetColorImageWidth()));
-            file.WriteLine((kinectManager.GetColorImageHeight()));
-            file.WriteLine((kinectManager.GetDepthImageWidth()));
-            file.WriteLine((kinectManager.GetDepthImageHeight()));
+            file.WriteLine(kinectManager.GetColorImageWidth());
+            file.WriteLine(kinectManager.GetColorImageHeight());
+            file.WriteLine(kinectManager.GetDepthImageWidth());
+            file.WriteLine(kinectManager.GetDepthImageHeight());
         }
     }
 
@@ -737,13 +736,11 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
             return false;
         }
 
-        TimeSpan firstGap = TimeSpan.FromTicks(timestampList[0]);
-        float firstGapTime = (float)firstGap.TotalSeconds;
         // Timestamps are in 100 ns ticks. Gaps of 333,333 ticks average to 0.0333 s, which rounds
         // to 30 fps. A single timestamp or identical ones give no gap, and the last frame rate is
         // kept.
-        float averageTime = (timestampList.Count > 1) ? totalGap / (timestampList.Count - 1) : firstGapTime;
-        if (timestampList.Count > 1 && averageTime > 0)
+        float averageTime = (timestampList.Count > 1) ? totalGap / (timestampList.Count - 1) : 0;
+        if (averageTime > 0)
         {
             averageFrameRate = Mathf.RoundToInt(1.0f / averageTime);
         }
@@ -891,7 +888,7 @@ public class VFXCaptureRecorderPlayer : MonoBehaviour
 
         long last = timestampList[currentTimeStampIndex - 1];
 
-        return (float)(TimeSpan.FromTicks(now - last).TotalSeconds);
+        return (float)TimeSpan.FromTicks(now - last).TotalSeconds;
     }
 
     public bool IsEndOfStream()
