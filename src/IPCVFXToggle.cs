@@ -113,7 +113,7 @@ public class IPCVFXToggle : ProWorkstationBaseIPC
         // instance's display role.
         if (display == ProWorkstationDisplay.Foldout2D)
         {
-            Fold2DRecevier(message);
+            Foldout2DReceiver(message);
         }
         else
         {
@@ -121,11 +121,11 @@ public class IPCVFXToggle : ProWorkstationBaseIPC
         }
     }
 
-    private void Fold2DRecevier(string message)
+    private void Foldout2DReceiver(string message)
     {
         if (message.Equals(PLAYCOMPLETE))
         {
-            toggleDisplay.PLayComplete();
+            toggleDisplay.PlayComplete();
         }
         else if (message.StartsWith(QUILTVIDEOCOMPLETE))
         {

@@ -29,7 +29,7 @@ public class ToggleDisplay : MonoBehaviour
     private IEnumerator timerCoroutine;
 
     public RectTransform activityIndicatorRoot;
-    private IEnumerator activityIndecatorCoroutine;
+    private IEnumerator activityIndicatorCoroutine;
 
     public Text filePathText;
     public GameObject popupRootObject;
@@ -73,17 +73,17 @@ public class ToggleDisplay : MonoBehaviour
     private void EnableActivityIndicator(bool shouldEnable)
     {
         // stop existing coroutine
-        if (activityIndecatorCoroutine != null)
+        if (activityIndicatorCoroutine != null)
         {
-            StopCoroutine(activityIndecatorCoroutine);
-            activityIndecatorCoroutine = null;
+            StopCoroutine(activityIndicatorCoroutine);
+            activityIndicatorCoroutine = null;
         }
 
         // start new coroutine
         if (shouldEnable)
         {
-            activityIndecatorCoroutine = DoActivityIndicator();
-            StartCoroutine(activityIndecatorCoroutine);
+            activityIndicatorCoroutine = DoActivityIndicator();
+            StartCoroutine(activityIndicatorCoroutine);
         }
         // disable UI
         else if (activityIndicatorRoot != null)
@@ -384,7 +384,7 @@ public class ToggleDisplay : MonoBehaviour
     /// End of playback goes through the pause path, which also sends PAUSE and resets the button to
     /// Play.
     /// </summary>
-    public void PLayComplete()
+    public void PlayComplete()
     {
         OnPausePressed();
     }
